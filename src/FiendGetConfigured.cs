@@ -169,7 +169,7 @@ internal static class Patches
             else if (IsCall(code, "set_speed"))
             {
                 // set_speed is an instance call on the agent, so with the Fiend loaded as well,
-                // SetSpeed receives (fiend, agent, value) in that order.
+                // SetSpeed receives (agent, value, fiend) in that order.
                 var self = new CodeInstruction(OpCodes.Ldarg_0, null);
                 // The labels and exception blocks move onto the inserted load, so that branches
                 // into the old call now also run the load and the stack stays balanced.
