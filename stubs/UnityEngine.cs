@@ -8,9 +8,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public class Object { }
-
-    public sealed class GameObject : Object
+    public sealed class GameObject
     {
         readonly List<Component> components = new List<Component>();
         public readonly Transform transform = new Transform();
@@ -28,7 +26,7 @@ namespace UnityEngine
         public Component GetComponent(Type type) { return components.Find(type.IsInstanceOfType); }
     }
 
-    public class Component : Object
+    public class Component
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform { get { return gameObject.transform; } }
