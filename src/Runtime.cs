@@ -108,7 +108,7 @@ namespace FiendGetConfigured {
             if(!Server(instance)||!CanContact(instance,player))return;TrackingState s=tracking.GetOrCreateValue(instance);
             // The cooldown is stamped only after all checks pass, so rejected grabs never consume
             // it.
-            var eligible=s.NextAttack; if(!Policy.CanStartAttack(Clock(),ref eligible,Current.AttackCooldownSeconds))return; s.NextAttack=eligible;
+            if(!Policy.CanStartAttack(Clock(),ref s.NextAttack,Current.AttackCooldownSeconds))return;
             GrabClient.Invoke(instance,new object[]{reference});}
     }
 }
