@@ -275,7 +275,7 @@ internal static class Patches
 }
 
 /// <summary>Boots after The Fiend, reads the settings once and installs the patches only if the exact supported version is present.</summary>
-[BepInPlugin("TelriVan.FiendGetConfigured", "FiendGetConfigured", "1.0.0")]
+[BepInPlugin(Id, "FiendGetConfigured", VersionInfo.Version)]
 [BepInDependency("com.TheFiend", "1.1.6")]
 public sealed class Plugin : BaseUnityPlugin
 {
@@ -324,7 +324,7 @@ public sealed class Plugin : BaseUnityPlugin
             // Initialize must run first because Validate, reached through Install, resolves its
             // targets on Runtime.FiendType.
             Runtime.Initialize(AccessTools.TypeByName("TheFiendAI")); Patches.Install(harmony, true);
-            Logger.LogInfo("FiendGetConfigured 1.0.0 active for The Fiend 1.1.6: modern behavior, damage=" + settings.Damage + ", chase=" + settings.ChaseSpeed + ", sight=" + settings.RequireLineOfSight + ". Same config required on all players; restart to change settings.");
+            Logger.LogInfo("FiendGetConfigured " + VersionInfo.Version + " active for The Fiend 1.1.6: modern behavior, damage=" + settings.Damage + ", chase=" + settings.ChaseSpeed + ", sight=" + settings.RequireLineOfSight + ". Same config required on all players; restart to change settings.");
         }
         catch (Exception e) { harmony.UnpatchSelf(); Logger.LogError("FiendGetConfigured disabled because compatibility checks failed. The original Fiend remains active: " + e); }
     }
