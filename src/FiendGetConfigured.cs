@@ -51,18 +51,18 @@ internal static class Patches
         MethodInfo spawn = Runtime.NeedMethod(Runtime.FiendType, "OnNetworkSpawn", 0);
         // Each transpiler is run on the original IL and its result thrown away, so that a count
         // mismatch throws here, before Install has patched anything.
-        AiInstructions(PatchProcessor.GetOriginalInstructions(ai, null)).ToList();
-        GrabInstructions(PatchProcessor.GetOriginalInstructions(grab, null)).ToList();
-        ContactInstructions(PatchProcessor.GetOriginalInstructions(contact, null)).ToList();
-        RpcInstructions(PatchProcessor.GetOriginalInstructions(rpc, null)).ToList();
-        ModernInstructions(PatchProcessor.GetOriginalInstructions(awake, null)).ToList();
-        ModernInstructions(PatchProcessor.GetOriginalInstructions(spawn, null)).ToList();
+        AiInstructions(PatchProcessor.GetOriginalInstructions(ai)).ToList();
+        GrabInstructions(PatchProcessor.GetOriginalInstructions(grab)).ToList();
+        ContactInstructions(PatchProcessor.GetOriginalInstructions(contact)).ToList();
+        RpcInstructions(PatchProcessor.GetOriginalInstructions(rpc)).ToList();
+        ModernInstructions(PatchProcessor.GetOriginalInstructions(awake)).ToList();
+        ModernInstructions(PatchProcessor.GetOriginalInstructions(spawn)).ToList();
         return new[] { ai, grab, contact, rpc, awake, spawn };
     }
 
-    static HarmonyMethod H(string name) { return new HarmonyMethod(typeof(Patches), name, null); }
-    static MethodInfo Own(string name) { return AccessTools.Method(typeof(Patches), name, null, null); }
-    static MethodInfo Run(string name) { return AccessTools.Method(typeof(Runtime), name, null, null); }
+    static HarmonyMethod H(string name) { return new HarmonyMethod(typeof(Patches), name); }
+    static MethodInfo Own(string name) { return AccessTools.Method(typeof(Patches), name); }
+    static MethodInfo Run(string name) { return AccessTools.Method(typeof(Runtime), name); }
 
     static void Prepare(object __instance) { Runtime.Prepare(__instance); }
     static void AfterAi(object __instance) { Runtime.AfterAi(__instance); }
@@ -170,7 +170,7 @@ internal static class Patches
             {
                 // set_speed is an instance call on the agent, so with the Fiend loaded as well,
                 // SetSpeed receives (agent, value, fiend) in that order.
-                var self = new CodeInstruction(OpCodes.Ldarg_0, null);
+                var self = new CodeInstruction(OpCodes.Ldarg_0);
                 // The labels and exception blocks move onto the inserted load, so that branches
                 // into the old call now also run the load and the stack stays balanced.
                 self.labels.AddRange(code.labels); code.labels.Clear();
