@@ -95,14 +95,14 @@ namespace FiendGetConfigured {
         internal static bool CanContact(object instance,Component player){if(!Valid(instance,player))return false;Settings s=Current;Vector3 delta=player.transform.position-((Component)instance).transform.position;
             if(!Policy.IsInRange(delta.sqrMagnitude,s.AttackDistance))return false;if(!s.RequireLineOfSight)return true;
             // Falls back to 1.5 units above the player's feet when no camera is found.
-            FieldInfo fieldInfo=AccessTools.Field(PlayerType,"gameplayCamera");Camera camera=fieldInfo==null?null:fieldInfo.GetValue(player) as Camera;
+            FieldInfo cameraField=AccessTools.Field(PlayerType,"gameplayCamera");Camera camera=cameraField==null?null:cameraField.GetValue(player) as Camera;
             Vector3 origin=camera==null?player.transform.position+Vector3.up*1.5f:camera.transform.position;
             // The sight distance is rounded up with 3 units of slack, so the default 2 becomes 5,
             // and it is never below 1.
             return (bool)VisibilityOriginal.Invoke(instance,new object[]{origin,180f,Math.Max(1,Mathf.CeilToInt(s.AttackDistance+3f)),-1f,false});}
         internal static bool ContactPrefix(object instance,Collider collider){if(collider==null)return false;Legacy.SetValue(instance,false);
             // Colliders without a player component pass through; only player contact is gated.
-            Component component=collider.gameObject.GetComponent(PlayerType);return component==null||CanContact(instance,component);}
+            Component player=collider.gameObject.GetComponent(PlayerType);return player==null||CanContact(instance,player);}
         internal static void SendGrab(object instance,object reference){object[] args=new object[2];if(!(bool)ResolveReference.Invoke(reference,args))return;
             Component component=args[0] as Component,player=component==null?null:component.GetComponent(PlayerType);
             if(!Server(instance)||!CanContact(instance,player))return;TrackingState s=tracking.GetOrCreateValue(instance);
