@@ -17,11 +17,12 @@ namespace FiendGetConfigured {
         internal static FieldInfo Target,Agent,Legacy,State,Seeking,Rage,Funky,Apparatus,Look,Breaker,Dead,Controlled;
         private static PropertyInfo isServer;
         internal static Func<Settings> SettingsProvider=()=>new Settings(); internal static Func<float> Clock=()=>Time.time;
+        private static ConditionalWeakTable<object,TrackingState> tracking=new ConditionalWeakTable<object,TrackingState>();
         /// <summary>
         /// Current calls the provider on each access, so one method reads settings once into a
         /// local to keep every check consistent.
         /// </summary>
-        private static ConditionalWeakTable<object,TrackingState> tracking=new ConditionalWeakTable<object,TrackingState>();internal static Settings Current { get { return SettingsProvider(); } }
+        internal static Settings Current { get { return SettingsProvider(); } }
         /// <summary>
         /// Throws on any missing member, so a mismatched game fails at startup rather than in
         /// mid-play.
